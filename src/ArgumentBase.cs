@@ -185,8 +185,8 @@ public class OptionalArgument<T> : RequiredArgument<T> where T : IConvertible
     private readonly T _defaultValue;
     public override bool isOptional => true;
 
-    public OptionalArgument(string name, string description, T defaultValue = default, string[] autocompleteValues = null)
-        : base(name, description, autocompleteValues)
+    public OptionalArgument(string optionName, string optionDescription, T defaultValue = default, string[] autocompleteValues = null)
+        : base(optionName, optionDescription, autocompleteValues)
     {
         _defaultValue = defaultValue;
     }

@@ -22,6 +22,22 @@ public class CommandNode
     }
 
     /// <summary>
+    /// A copy of this node's state whose collections are its own.
+    /// </summary>
+    public CommandNode Duplicate()
+    {
+        var copy = new CommandNode { text = text, isCommand = isCommand };
+        copy.arguments.AddRange(arguments);
+        copy.nodes.AddRange(nodes);
+        foreach (var pair in argumentsMap)
+        {
+            copy.argumentsMap.Add(pair.Key, pair.Value);
+        }
+
+        return copy;
+    }
+
+    /// <summary>
     /// Merges a command into this subtree, splitting this node when the new name shares only part
     /// of its text.
     /// </summary>

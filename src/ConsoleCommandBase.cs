@@ -121,6 +121,24 @@ public abstract class ConsoleCommandBase : IComparable<ConsoleCommandBase>
     public string GetArgumentsText() => _argumentsText;
 
     /// <summary>
+    /// A command node for the autocomplete tree, holding this command's name and its arguments by
+    /// lowercase name.
+    /// </summary>
+    [NotNull]
+    public CommandNode ConvertToCommandNode()
+    {
+        var node = new CommandNode { text = commandName };
+        foreach (ArgumentBase argument in _arguments)
+        {
+            string argumentName = argument.name.ToLower();
+            node.arguments.Add(argumentName);
+            node.argumentsMap[argumentName] = argument;
+        }
+
+        return node;
+    }
+
+    /// <summary>
     /// Should contain logic for executing the command, command must return true if succeeded and false if error occured
     /// </summary>
     [PublicAPI]

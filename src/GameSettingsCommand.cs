@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using BeatSaber.GameSettings;
-using BeatSaber.Settings;
 using BGLib.FileStorage;
 using JetBrains.Annotations;
 using UnityEngine;
@@ -382,6 +381,14 @@ public class GameSettingsCommand : ConsoleCommandBase
         // No setter is registered under this name, so nothing was touched.
         log = $"Could not find \"{propertyName}\"";
         return false;
+    }
+
+    /// <summary>
+    /// Formats a setting with the invariant culture, the culture its setter parses with.
+    /// </summary>
+    private static string ToString<T>(T value)
+    {
+        return Convert.ToString(value, CultureInfo.InvariantCulture);
     }
 
     /// <summary>
