@@ -36,7 +36,6 @@ public class DelayConsoleCommand : ConsoleCommandBase
     {
         // The wait runs as a coroutine on the main thread, while the returned task blocks a pool
         // thread on the barrier.
-        _coroutineStarter.StartCoroutine(CoroutineControlsCommandLifecycle());
         Task<bool> waitForEndAndFinishTask = Task.Run(() =>
         {
             // Blocks a pool thread until the coroutine signals. If the coroutine never reaches its
@@ -45,6 +44,8 @@ public class DelayConsoleCommand : ConsoleCommandBase
             messages.Add($"Delay console command thread finished. Current time: {DateTime.Now}".ToConsoleMessage(LogType.Log));
             return true;
         });
+        // Started after the task, as a delay of 0 reaches its signal before the first yield.
+        _coroutineStarter.StartCoroutine(CoroutineControlsCommandLifecycle());
 
         return waitForEndAndFinishTask;
     }
