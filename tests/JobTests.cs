@@ -84,7 +84,7 @@ public class JobTests
     [Fact]
     public void EntitlementStatusOfPackAndLevel()
     {
-        _session.Get<EntitlementModel>().MarkOwnedInTest("FirstLight");
+        ((EntitlementModel)_session.Get<IEntitlementModel>()).MarkOwnedInTest("FirstLight");
         string output = _session.Run("entitlements.getstatus -packId OstVol1 -levelId FirstLight");
         Assert.Contains("Entitlement status of pack 'OstVol1' is 'NotOwned'", output);
         Assert.Contains("Entitlement status of level 'FirstLight' is 'Owned'", output);
@@ -113,7 +113,7 @@ public class JobTests
     [Fact]
     public void SongsAreRunQueuedSkippedAndStopped()
     {
-        var entitlements = _session.Get<EntitlementModel>();
+        var entitlements = (EntitlementModel)_session.Get<IEntitlementModel>();
         entitlements.MarkOwnedInTest("FirstLight");
         entitlements.MarkOwnedInTest("LowTide");
         Assert.Contains("RunSong: Starting song FirstLight Hard Standard", _session.Run("songs.run -songId FirstLight"));
@@ -128,7 +128,7 @@ public class JobTests
     [Fact]
     public void SongIsScreenshottedAndStopped()
     {
-        _session.Get<EntitlementModel>().MarkOwnedInTest("LowTide");
+        ((EntitlementModel)_session.Get<IEntitlementModel>()).MarkOwnedInTest("LowTide");
         string output = _session.Run("songs.screenshot -songId LowTide -screenshotTimes -1,1 -wait");
         Assert.Contains("screenshot of LowTide at -1s", output);
         Assert.Contains("screenshot of LowTide at 1s", output);

@@ -29,7 +29,6 @@ public static class GameHost
         container.BindInstance<IFileStorage>(fileStorage);
         container.BindInstance(settingsManager);
         container.BindInstance(settingsApplicator);
-        container.BindInstance(entitlementModel);
         container.BindInstance<IEntitlementModel>(entitlementModel);
         container.BindInstance(beatmapLevelsModel);
         container.BindInstance(new PlayerDataModel(fileStorage));
