@@ -103,10 +103,11 @@ public abstract class ConsoleCommandBase : IComparable<ConsoleCommandBase>
     /// </summary>
     private FieldInfo[] GetAllArgumentFields(Type type)
     {
-        BindingFlags accessLevel = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+        BindingFlags accessLevel = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly;
         List<FieldInfo> arguments = new List<FieldInfo>();
         // Walks up the type chain so fields declared in base classes are found too. GetFields
-        // alone does not return private fields of base classes.
+        // alone does not return private fields of base classes, and DeclaredOnly keeps inherited
+        // fields from being collected once more at each level.
         while (type != null)
         {
             FieldInfo[] argumentFields = type.GetFields(accessLevel);
@@ -226,20 +227,20 @@ public abstract class ConsoleCommandBase : IComparable<ConsoleCommandBase>
                 break;
             }
 
-            // In required-only mode an optional slot skips the token without consuming it. The
-            // same slot is hit again for the next token, so later tokens never reach required
-            // arguments after it.
+            // In required-only mode an optional slot is passed over, and the same token is tried
+            // on the next slot.
             if (parseOnlyRequired && _arguments[fakeArgumentsIndex].isOptional)
             {
+                fakeArgumentsIndex++;
+                parsedArgumentsIndex--;
                 continue;
             }
 
-            // The argument counts as matched before parsing. A failed parse tolerated by
-            // AllowsUnknownArguments still stops it being reported as missing.
-            matchedArguments.Add(_arguments[fakeArgumentsIndex]);
-
+            // The argument counts as matched only once it parses. A failed parse tolerated by
+            // AllowsUnknownArguments leaves it open for the next token, else it is reported missing.
             if (_arguments[fakeArgumentsIndex].TryParseWithValue(args[parsedArgumentsIndex], out string outError))
             {
+                matchedArguments.Add(_arguments[fakeArgumentsIndex]);
                 // Clearing the token keeps it out of the unknown arguments list.
                 args[parsedArgumentsIndex] = string.Empty;
             }
@@ -333,7 +334,7 @@ public abstract class ConsoleCommandBase : IComparable<ConsoleCommandBase>
             if (!hasMatched && !AllowsUnknownArguments)
             {
                 messages.Add(new ConsoleMessage($"Unknown argument {args[parsedArgumentsIndex]}.", LogType.Error));
-                GetFullDescription();
+                messages.Add(GetFullDescription().ToConsoleMessage());
                 return null;
             }
         }

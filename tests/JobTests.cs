@@ -103,6 +103,8 @@ public class JobTests
         _session.Run("commands.makerunpackfile -packId OstVol2 -filePath pack.txt -maxNumberOfLevels 1");
         Assert.Equal(new[] { "songs.run GlassCity -difficulty Hard -characteristic Standard ", "songs.run stop -wait" },
             File.ReadAllLines(Path.Combine(_session.dataPath, "pack.txt")));
+        _session.Run("commands.makerunpackfile OstVol2 positional.txt");
+        Assert.True(File.Exists(Path.Combine(_session.dataPath, "positional.txt")));
 
         string output = _session.Run("commands.makerunenvfile -envId default -filePath env.txt -exec true");
         Assert.Contains("> songs.run FirstLight -difficulty Hard -characteristic Standard", output);
