@@ -44,11 +44,20 @@ public class CommandNode
     public void IntegrateCommand(ConsoleCommandBase newCommand)
     {
         string newCommandName = newCommand.commandName;
-        // An exact match only re-marks the node as a command, so a name that is registered twice
-        // never adds a second node.
+        // An exact match marks the node as a command with the command's arguments, so a name that
+        // is registered twice never adds a second node.
         if (text == newCommandName)
         {
             isCommand = true;
+            CommandNode commandNode = newCommand.ConvertToCommandNode();
+            arguments.Clear();
+            arguments.AddRange(commandNode.arguments);
+            argumentsMap.Clear();
+            foreach (var pair in commandNode.argumentsMap)
+            {
+                argumentsMap.Add(pair.Key, pair.Value);
+            }
+
             return;
         }
 
