@@ -134,9 +134,8 @@ public class RunSongConsoleCommand : ConsoleCommandBase
 
 	protected override async Task<bool> ExecuteAsync(List<ConsoleMessage> messages)
 	{
-		// Only the presence of -wait is checked, not its value, so passing -wait false still waits
-		// here and after enqueuing.
-		if (_wait.hasValue)
+		// -wait waits here and after enqueuing; -wait false does not.
+		if (_wait.value)
 		{
 			messages.Add(TerminalExtensionMethods.ToConsoleMessage($"RunSong: waiting until queue is empty to enqueue {_levelId.value}", LogType.Log));
 			await WaitUntilSongQueueEmpty();
@@ -171,6 +170,11 @@ public class RunSongConsoleCommand : ConsoleCommandBase
 		// The id is matched as given; the lowercased autocomplete variants must also resolve here
 		// for them to work.
 		var beatmapLevel = _beatmapLevelsModel.GetBeatmapLevel(_levelId.value);
+		if (beatmapLevel == null)
+		{
+			messages.Add(TerminalExtensionMethods.ToConsoleMessage($"RunSong: Could not find song {_levelId.value}", LogType.Error));
+			return false;
+		}
 		var perSongCancellationTokenSource = new CancellationTokenSource();
 		// The token source is never cancelled, so the entitlement check runs to completion.
 		if (await _beatmapLevelsModel.entitlements.GetLevelEntitlementStatusAsync(beatmapLevel.levelID, perSongCancellationTokenSource.Token) != EntitlementStatus.Owned)
@@ -242,7 +246,7 @@ public class RunSongConsoleCommand : ConsoleCommandBase
 			? $"RunSong: Enqueuing song {beatmapLevel.levelID}"
 			: $"RunSong: Starting song {beatmapLevel.levelID} {beatmapDifficulty} {characteristic}", LogType.Log));
 		
-		if (_wait.hasValue) await WaitUntilSongQueueEmpty();
+		if (_wait.value) await WaitUntilSongQueueEmpty();
 		return true;
 	}
 	/// <summary>

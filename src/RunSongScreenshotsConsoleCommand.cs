@@ -128,7 +128,7 @@ public class RunSongScreenshotsConsoleCommand : ConsoleCommandBase
 		// Without a song id, -wait alone just waits for the current screenshot queue to drain.
 		if (!_songId.hasValue)
 		{
-			if (_wait.hasValue)
+			if (_wait.value)
 			{
 				await WaitUntilScreenshotQueueEmpty();
 				return true;

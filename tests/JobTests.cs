@@ -118,6 +118,7 @@ public class JobTests
         var entitlements = (EntitlementModel)_session.Get<IEntitlementModel>();
         entitlements.MarkOwnedInTest("FirstLight");
         entitlements.MarkOwnedInTest("LowTide");
+        Assert.Contains("RunSong: Could not find song missing", _session.Run("songs.run missing"));
         Assert.Contains("RunSong: Starting song FirstLight Hard Standard", _session.Run("songs.run -songId FirstLight"));
         Assert.Contains("RunSong: Enqueuing song LowTide", _session.Run("songs.run lowtide -playDurationSec 0.3"));
         Assert.Contains("SongRunningHelper: stopped FirstLight", _session.Run("songs.run skip"));

@@ -28,7 +28,9 @@ public class TerminalRuleTests
     public void UnknownAndThrowingCommandsReportAnError()
     {
         Assert.Contains("[Error] Unknown command 'nope'", _session.Run("nope"));
-        Assert.Contains("[Error] Command 'songs.run missing' failed", _session.Run("songs.run missing"));
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(_session.dataPath, PlayerDataModel.kFileName));
+        Assert.Contains("[Error] Command 'settings.playerdata.playeroptions -setting playerHeight -value 1.8 -apply true' failed",
+            _session.Run("settings.playerdata.playeroptions -setting playerHeight -value 1.8 -apply true"));
     }
 
     [Fact]
