@@ -118,9 +118,9 @@ public class RunSongConsoleCommand : ConsoleCommandBase
 	{
 		base.Initialize();
 		List<string> list = new List<string>();
-		foreach (var level in _beatmapLevelsModel.GetAllPacks())
+		foreach (var pack in _beatmapLevelsModel.GetAllPacks())
 		{
-			foreach(var songLevel in level.AllBeatmapLevels())
+			foreach(var songLevel in pack.AllBeatmapLevels())
 			{
 				list.Add(songLevel.levelID);
 				list.Add(songLevel.levelID.ToLower());
@@ -241,8 +241,8 @@ public class RunSongConsoleCommand : ConsoleCommandBase
 
 		// The returned flag picks the message: true reports the song as enqueued, false as
 		// started.
-		var musicOnly = _songRunningHelper.EnqueueLevel(songParams);
-		messages.Add(TerminalExtensionMethods.ToConsoleMessage(musicOnly
+		var isQueued = _songRunningHelper.EnqueueLevel(songParams);
+		messages.Add(TerminalExtensionMethods.ToConsoleMessage(isQueued
 			? $"RunSong: Enqueuing song {beatmapLevel.levelID}"
 			: $"RunSong: Starting song {beatmapLevel.levelID} {beatmapDifficulty} {characteristic}", LogType.Log));
 		

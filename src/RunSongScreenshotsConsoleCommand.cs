@@ -101,9 +101,9 @@ public class RunSongScreenshotsConsoleCommand : ConsoleCommandBase
     {
         base.Initialize();
         List<string> list = new List<string>();
-        foreach (var level in _beatmapLevels.GetAllPacks())
+        foreach (var pack in _beatmapLevels.GetAllPacks())
         {
-            foreach(var songLevel in level.AllBeatmapLevels())
+            foreach(var songLevel in pack.AllBeatmapLevels())
             {
                 list.Add(songLevel.levelID);
                 list.Add(songLevel.levelID.ToLower());
