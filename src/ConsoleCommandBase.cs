@@ -84,12 +84,12 @@ public abstract class ConsoleCommandBase : IComparable<ConsoleCommandBase>
     private ArgumentBase[] GetArguments()
     {
         List<ArgumentBase> arguments = new List<ArgumentBase>();
-        var publicArgumentFields = GetAllArgumentFields(GetType());
-        foreach (var definedArgument in publicArgumentFields)
+        var argumentFields = GetAllArgumentFields(GetType());
+        foreach (var argumentField in argumentFields)
         {
-            if (typeof(ArgumentBase).IsAssignableFrom(definedArgument.FieldType))
+            if (typeof(ArgumentBase).IsAssignableFrom(argumentField.FieldType))
             {
-                var argument = definedArgument.GetValue(this) as ArgumentBase;
+                var argument = argumentField.GetValue(this) as ArgumentBase;
                 arguments.Add(argument);
             }
         }
@@ -204,7 +204,7 @@ public abstract class ConsoleCommandBase : IComparable<ConsoleCommandBase>
     /// </summary>
     private bool ParseUnmatchedArguments(string[] args, List<ArgumentBase> matchedArguments, List<ConsoleMessage> messages, bool parseOnlyRequired = false)
     {
-        var fakeArgumentsIndex = 0;
+        var orderedArgumentIndex = 0;
 
         for (var parsedArgumentsIndex = 0; parsedArgumentsIndex < args.Length; parsedArgumentsIndex++)
         {
@@ -215,32 +215,32 @@ public abstract class ConsoleCommandBase : IComparable<ConsoleCommandBase>
             }
 
             // match unmatched arguments by order
-            while (_arguments.IsValidIndex(fakeArgumentsIndex)
-                   && matchedArguments.Contains(_arguments[fakeArgumentsIndex]))
+            while (_arguments.IsValidIndex(orderedArgumentIndex)
+                   && matchedArguments.Contains(_arguments[orderedArgumentIndex]))
             {
-                fakeArgumentsIndex++;
+                orderedArgumentIndex++;
             }
 
             // target argument doesn't exist
-            if (!_arguments.IsValidIndex(fakeArgumentsIndex))
+            if (!_arguments.IsValidIndex(orderedArgumentIndex))
             {
                 break;
             }
 
             // In required-only mode an optional slot is passed over, and the same token is tried
             // on the next slot.
-            if (parseOnlyRequired && _arguments[fakeArgumentsIndex].isOptional)
+            if (parseOnlyRequired && _arguments[orderedArgumentIndex].isOptional)
             {
-                fakeArgumentsIndex++;
+                orderedArgumentIndex++;
                 parsedArgumentsIndex--;
                 continue;
             }
 
             // The argument counts as matched only once it parses. A failed parse tolerated by
             // AllowsUnknownArguments leaves it open for the next token, else it is reported missing.
-            if (_arguments[fakeArgumentsIndex].TryParseWithValue(args[parsedArgumentsIndex], out string outError))
+            if (_arguments[orderedArgumentIndex].TryParseWithValue(args[parsedArgumentsIndex], out string outError))
             {
-                matchedArguments.Add(_arguments[fakeArgumentsIndex]);
+                matchedArguments.Add(_arguments[orderedArgumentIndex]);
                 // Clearing the token keeps it out of the unknown arguments list.
                 args[parsedArgumentsIndex] = string.Empty;
             }
@@ -252,7 +252,7 @@ public abstract class ConsoleCommandBase : IComparable<ConsoleCommandBase>
                 }
 
                 _console.DisplayMessage(new ConsoleMessage(outError, LogType.Error));
-                messages.Add(new ConsoleMessage($"Could not parse {_arguments[fakeArgumentsIndex].name} with value {args[parsedArgumentsIndex]} for type {_arguments[fakeArgumentsIndex].valueType}", LogType.Error));
+                messages.Add(new ConsoleMessage($"Could not parse {_arguments[orderedArgumentIndex].name} with value {args[parsedArgumentsIndex]} for type {_arguments[orderedArgumentIndex].valueType}", LogType.Error));
                 return false;
             }
         }
