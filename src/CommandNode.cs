@@ -97,10 +97,9 @@ public class CommandNode
             // The texts diverge inside this node. The node becomes a non-command prefix holding
             // the shared part, and a copy of its old state plus the new command become its two
             // children.
-            var dup = this.Duplicate();
-            var parentText = text;
+            var dup = Duplicate();
             isCommand = false;
-            text = parentText.Substring(0, commonIndex);
+            text = text.Substring(0, commonIndex);
             nodes.Clear();
             // Arguments belong to the copied command node, so the prefix node drops them. Its
             // autocomplete queries then return nothing.
