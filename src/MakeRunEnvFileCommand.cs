@@ -72,7 +72,7 @@ public class MakeRunEnvFileCommand : MakeRunsongFileBaseCommand
             {
                 // Example: "DefaultEnvironment" becomes "default".
                 string environmentName = beatmapLevel.GetEnvironmentName(chara, difficulty).ToString().ToLower();
-                environmentName = environmentName.ToLower().Replace("environment", "");
+                environmentName = environmentName.Replace("environment", "");
                 if (songsPerEnvironment.TryGetValue(environmentName, out List<BeatmapLevel> list))
                     list.Add(beatmapLevel);
                 else
