@@ -79,7 +79,7 @@ public class GameplayModifierCommand : ConsoleCommandBase
 	private bool SetModifierState(string modifierName, bool state, List<ConsoleMessage> messages)
 	{
 		// GameplayModifiers is replaced rather than mutated: each case builds a copy with one
-		// field changed, and only line 151 stores it back.
+		// field changed, and only SetGameplayModifiers at the end stores it back.
 		GameplayModifiers playerModifiers = _playerDataModel.playerData.gameplayModifiers;
 		switch (modifierName)
 		{
